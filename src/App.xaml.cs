@@ -1,0 +1,9 @@
+namespace ElroTro
+{
+    /// <summary>
+    /// Логика взаимодействия для App.xaml
+    /// </summary>
+    public partial class App : System.Windows.Application
+    {
+    }
+}
