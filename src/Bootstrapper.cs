@@ -45,8 +45,8 @@ namespace ElroTro
 
             m_container.PerRequest<InitializationViewModel>();
             m_container.PerRequest<MainViewModel>();
-            m_container.PerRequest<Pages.WelcomePageViewModel>();
-            m_container.PerRequest<Pages.MainPageViewModel>();
+            m_container.PerRequest<ViewModels.Pages.WelcomePageViewModel>();
+            m_container.PerRequest<ViewModels.Pages.MainPageViewModel>();
             m_container.PerRequest<OptionsViewModel>();
             m_container.PerRequest<PostInstallSetupViewModel>();
         }

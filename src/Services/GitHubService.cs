@@ -129,7 +129,7 @@ namespace ElroTro.Services
                 m_trace.Info("Starting repository download.");
 
                 using (var responseStream = await response.Content.ReadAsStreamAsync())
-                using (var destinationStream = File.Open(downloadFilePath, FileMode.Create))
+                using (var destinationStream = File.Open(downloadFilePath, System.IO.FileMode.Create))
                 {
                     m_trace.Info("Downloading repository to '" + downloadFilePath + "'...");
 

@@ -1,0 +1,51 @@
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using ElroTro.Services;
+using Xunit;
+
+namespace ElroTro.Tests
+{
+    public class ArchiveServiceTests
+    {
+        [Fact]
+        public void GetHierarchy_DropsTheRootFolderAndNestsFoldersAsGitHubLaysThemOut()
+        {
+            using (var archive = new ZipArchive(CreateZipball(), ZipArchiveMode.Read))
+            {
+                var root = ArchiveService.GetHierarchy(archive);
+
+                Assert.Equal("", root.Path);
+                Assert.Equal(new[] { "readme.txt" }, root.Files.Select(file => file.Path));
+                var mods = Assert.Single(root.Directories);
+                Assert.Equal("Mods", mods.Path);
+                Assert.Equal(new[] { "Mods/A", "Mods/B" }, mods.Directories.Select(directory => directory.Path));
+                Assert.Equal(new[] { "Mods/A/About/About.xml", "Mods/A/About/Preview.png" },
+                             mods.Directories[0].Directories.Single().Files.Select(file => file.Path));
+                Assert.Equal("About.xml", mods.Directories[0].Directories.Single().Files[0].Name);
+                Assert.Equal(4, root.GetFilesCountRecursive());
+                Assert.Equal(3, mods.GetFilesCountRecursive());
+            }
+        }
+
+        /// <summary>
+        /// A zipball as GitHub makes it: one root folder, and an entry for every folder.
+        /// </summary>
+        private static MemoryStream CreateZipball()
+        {
+            var stream = new MemoryStream();
+            using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
+            {
+                foreach (var path in new[] { "", "Mods/", "Mods/A/", "Mods/A/About/", "Mods/A/About/About.xml", "Mods/A/About/Preview.png",
+                                             "Mods/B/", "Mods/B/B.dll", "readme.txt" })
+                {
+                    using (var writer = new StreamWriter(archive.CreateEntry("owner-name-0123456/" + path).Open(), Encoding.UTF8))
+                        writer.Write(path);
+                }
+            }
+            stream.Position = 0;
+            return stream;
+        }
+    }
+}
