@@ -29,6 +29,19 @@ namespace ElroTro.Tests
             }
         }
 
+        [Fact]
+        public void GetZipFileComment_ReadsTheCommentOrGivesNullForAFileThatIsNotAZip()
+        {
+            var zip = CreateZipball().ToArray();
+            var comment = Encoding.UTF8.GetBytes("0123456789abcdef0123456789abcdef01234567");
+            // The end of central directory record closes with the comment's length; the comment follows it.
+            zip[zip.Length - 2] = (byte)comment.Length;
+            var archiveService = new ArchiveService();
+
+            Assert.Equal("0123456789abcdef0123456789abcdef01234567", archiveService.GetZipFileComment(new MemoryStream(zip.Concat(comment).ToArray())));
+            Assert.Null(archiveService.GetZipFileComment(new MemoryStream(Encoding.UTF8.GetBytes(new string('x', 100)))));
+        }
+
         /// <summary>
         /// A zipball as GitHub makes it: one root folder, and an entry for every folder.
         /// </summary>
