@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ElroTro.Models;
+using ElroTro.Properties;
 using Octokit;
 
 namespace ElroTro.Services
@@ -17,13 +18,13 @@ namespace ElroTro.Services
         {
             m_applicationService = applicationService;
 
-            m_repositoryArchiveUri = new Uri("https://api.github.com/repos/dorvaza/Hardcore-SK/zipball");
-            m_versionFileUri = new Uri("https://raw.githubusercontent.com/dorvaza/Hardcore-SK/{branch}/version.txt");
+            m_repositoryArchiveUri = new Uri(Settings.Default.GitHubApiUri + "repos/" + RepositoryOwner + "/" + RepositoryName + "/zipball");
+            m_versionFileUri = new Uri(Settings.Default.GitHubRawUri + RepositoryOwner + "/" + RepositoryName + "/{branch}/version.txt");
 
             m_httpClient = new HttpClient();
             m_httpClient.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (Windows NT 10.0; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/64.0.3282.168 Safari/537.36 OPR/51.0.2830.40");
 
-            m_gitHubClient = new GitHubClient(new ProductHeaderValue(LauncherRepositoryName, "1.0")) { Credentials = new Credentials(Token) };
+            m_gitHubClient = new GitHubClient(new ProductHeaderValue(LauncherRepositoryName, "1.0"), new Uri(Settings.Default.GitHubApiUri)) { Credentials = new Credentials(Token) };
 
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             ServicePointManager.FindServicePoint(m_repositoryArchiveUri).ConnectionLeaseTimeout = 1;

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ElroTro.Services;
 using Xunit;
 
@@ -26,7 +27,8 @@ namespace ElroTro.Tests
                 using (var game = Process.Start(new ProcessStartInfo(runningPath, "30") { UseShellExecute = false }))
                 {
                     configuration.RimWorldExecutablePath = runningPath;
-                    Assert.True(rimWorldService.GetIsRimWorldRunning(configuration));
+                    // As the launcher waits for the game, the process is given time to show.
+                    Assert.True(SpinWait.SpinUntil(() => rimWorldService.GetIsRimWorldRunning(configuration), 5000));
 
                     configuration.RimWorldExecutablePath = otherPath;
                     Assert.False(rimWorldService.GetIsRimWorldRunning(configuration));
