@@ -63,9 +63,10 @@ namespace ElroTro.Tests
                 var reports = new ConcurrentQueue<double>();
                 var observer = new ProgressObserver((o, value) => reports.Enqueue(value));
                 var stablePath = applicationService.GetDownloadFilePath("stable.zip");
+                var developmentPath = applicationService.GetDownloadFilePath("development.zip");
 
                 await gitHubService.GetRepositoryArchive(BranchTypeModel.Stable, stablePath, observer);
-                await gitHubService.GetRepositoryArchive(BranchTypeModel.Development, applicationService.GetDownloadFilePath("development.zip"));
+                await gitHubService.GetRepositoryArchive(BranchTypeModel.Development, developmentPath);
 
                 using (var stream = File.OpenRead(stablePath))
                 {
@@ -73,7 +74,7 @@ namespace ElroTro.Tests
                     using (var archive = new ZipArchive(stream))
                         Assert.Contains(archive.Entries, entry => entry.FullName.EndsWith("/Mods/A/About/About.xml"));
                 }
-                using (var stream = File.OpenRead(applicationService.GetDownloadFilePath("development.zip")))
+                using (var stream = File.OpenRead(developmentPath))
                     Assert.Equal(development, archiveService.GetZipFileComment(stream));
                 Assert.True(SpinWait.SpinUntil(() => reports.Any(), 5000));
             }
