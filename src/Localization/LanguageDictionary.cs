@@ -31,8 +31,8 @@ namespace ElroTro.Localization
             => OnTranslate(key, defaultValue, type);
 
         /// <summary>
-        /// Missing or empty keys give the default. For type object the raw text is returned, and
-        /// other types go through their TypeDescriptor converter.
+        /// Missing or empty keys, and text that can't be converted, give the default. For type object
+        /// the raw text is returned, and other types go through their TypeDescriptor converter.
         /// </summary>
         public virtual object OnTranslate(string key, object defaultValue, Type type)
         {
@@ -58,8 +58,7 @@ namespace ElroTro.Localization
             {
                 Debug.WriteLine($"Failed to translate text {text} in dictionary {Name}:\n{e.Message}");
             }
-            // When conversion fails the result is null, not defaultValue.
-            return null;
+            return defaultValue;
         }
 
         internal static LanguageDictionary NullDictionary { get; } = new NullLanguageDictionary();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ElroTro.Models
 {
@@ -20,8 +21,8 @@ namespace ElroTro.Models
             if (string.IsNullOrEmpty(sha))
                 throw new ArgumentNullException(nameof(sha));
 
-            // The value is stored as given. Version formats it without conversion, and in that
-            // format ':' becomes the current culture's time separator.
+            // The value is stored as given. Version formats it without conversion, in the
+            // invariant culture whatever the user's.
             CommitUtcDateTime = commitUtcDateTime;
             Sha = sha;
         }
@@ -43,7 +44,7 @@ namespace ElroTro.Models
         /// <summary>
         /// Возвращает соответствующую версию формата YYYY.MM.DD HH:MM:SS
         /// </summary>
-        public string Version => CommitUtcDateTime.ToString("yyyy.MM.dd HH:mm:ss");
+        public string Version => CommitUtcDateTime.ToString("yyyy.MM.dd HH:mm:ss", CultureInfo.InvariantCulture);
 
         #endregion
     }

@@ -86,7 +86,7 @@ internal class ApplicationService : IApplicationService
             throw new InvalidOperationException($"File '{fileDirectoryUri}' is not found!");
         }
 
-        Process.Start(fileDirectoryUri);
+        Process.Start(fileDirectoryUri)?.Dispose();
     }
 
     public Task<int> Run(string executablePath, string arguments)
@@ -100,8 +100,10 @@ internal class ApplicationService : IApplicationService
         var process = new Process {StartInfo = startInfo, EnableRaisingEvents = true};
         process.Exited += (s, e) =>
         {
-            m_trace.Info($"Post-install action '{executablePath} {arguments}' exited with code: {process.ExitCode}");
-            tcs.SetResult(process.ExitCode);
+            int exitCode = process.ExitCode;
+            process.Dispose();
+            m_trace.Info($"Post-install action '{executablePath} {arguments}' exited with code: {exitCode}");
+            tcs.SetResult(exitCode);
         };
         try
         {
@@ -110,6 +112,7 @@ internal class ApplicationService : IApplicationService
         catch( Exception e )
         {
             m_trace.Warn(e);
+            process.Dispose();
             tcs.SetResult(-1);
         }
 

@@ -143,6 +143,21 @@ internal class ArchiveService : IArchiveService
             {
                 var parentInfo = new ZipEntryInfo(entryInfo.ParentDirectoryPath);
                 directoryLookup[entryInfo.ParentDirectoryPath] = parentDirectory = new ZipDirectory(parentInfo);
+
+                // A folder without an entry of its own, as many zip tools write them, is linked to
+                // its parent, and so on up while the parent is missing too.
+                var implicitDirectory = parentDirectory;
+                while( implicitDirectory.Path != String.Empty )
+                {
+                    var directoryInfo = new ZipEntryInfo(implicitDirectory.Path);
+                    bool isParentKnown = directoryLookup.TryGetValue(directoryInfo.ParentDirectoryPath, out ZipDirectory directoryParent);
+                    if( !isParentKnown )
+                        directoryLookup[directoryInfo.ParentDirectoryPath] = directoryParent = new ZipDirectory(new ZipEntryInfo(directoryInfo.ParentDirectoryPath));
+                    directoryParent.Directories.Add(implicitDirectory);
+                    if( isParentKnown )
+                        break;
+                    implicitDirectory = directoryParent;
+                }
             }
 
             if( entryInfo.IsDirectory )

@@ -21,12 +21,12 @@ namespace ElroTro.Services
             m_repositoryArchiveUri = new Uri(Settings.Default.GitHubApiUri + "repos/" + RepositoryOwner + "/" + RepositoryName + "/zipball");
             m_versionFileUri = new Uri(Settings.Default.GitHubRawUri + RepositoryOwner + "/" + RepositoryName + "/{branch}/version.txt");
 
-            m_httpClient = new HttpClient();
+            m_httpClient = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate });
             m_httpClient.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (Windows NT 10.0; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/64.0.3282.168 Safari/537.36 OPR/51.0.2830.40");
 
             m_gitHubClient = new GitHubClient(new ProductHeaderValue(LauncherRepositoryName, "1.0"), new Uri(Settings.Default.GitHubApiUri)) { Credentials = new Credentials(Token) };
 
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             ServicePointManager.FindServicePoint(m_repositoryArchiveUri).ConnectionLeaseTimeout = 1;
         }
 
@@ -55,7 +55,7 @@ namespace ElroTro.Services
             var lastCommit = await m_gitHubClient.Repository.Commit.Get(rep.Id, defaultBranch.Commit.Sha);
             m_trace.Info("Last commit: " + lastCommit.Sha + ".");
 
-            return new LastCommitInfo(lastCommit.Commit.Committer.Date.LocalDateTime, lastCommit.Sha);
+            return new LastCommitInfo(lastCommit.Commit.Committer.Date.UtcDateTime, lastCommit.Sha);
         }
 
         public async Task<string> GetHardcoreSKVersion(BranchTypeModel branchType)
@@ -138,7 +138,7 @@ namespace ElroTro.Services
                     const int bufferSize = 1024 * 80;
 
                     long contentLength = 0;
-                    int totalBytesRead = 0;
+                    long totalBytesRead = 0;
                     var buffer = new byte[bufferSize];
                     
                     while (true)
@@ -185,7 +185,7 @@ namespace ElroTro.Services
             msg.Headers.Add("Accept", "text/html,application/xhtml+xml,application/xml;q=0.9,image/webp,image/apng,*/*;q=0.8");
 
             if (gzipResponse)
-                msg.Headers.Add("Accept-Encoding", "gzip, deflate, br");
+                msg.Headers.Add("Accept-Encoding", "gzip, deflate");
 
             msg.Headers.Add("Accept-Language", "en-US,en;q=0.9");
 

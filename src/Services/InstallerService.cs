@@ -112,7 +112,7 @@ namespace ElroTro.Services
             m_trace.Info("Step 1: Unpack.");
 
             string zipComment ;
-            using (var fs = File.Open(archivePath, FileMode.Open))
+            using (var fs = File.Open(archivePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 zipComment = m_archiveService.GetZipFileComment(fs) ?? cfg.LastInstalledVersionSha;
 

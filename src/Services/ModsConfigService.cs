@@ -104,8 +104,12 @@ namespace ElroTro.Services
             var excludedMods = new List<string>();
             foreach (var modId in excludeMods)
             {
-                if (data.ActiveMods.Remove(modId))
+                var index = data.ActiveMods.FindIndex(activeModId => string.Equals(activeModId, modId, StringComparison.OrdinalIgnoreCase));
+                if (index != -1)
+                {
+                    data.ActiveMods.RemoveAt(index);
                     excludedMods.Add(modId);
+                }
             }
 
             if (excludedMods.Count > 0)

@@ -74,7 +74,19 @@ namespace ElroTro.Services
                 var procs = Process.GetProcesses().Where(x => x.ProcessName.IndexOf(RimWorldExecutableNameWithoutExt, StringComparison.OrdinalIgnoreCase) != -1).ToArray();
 
                 // Check in each of the corresponding RimWorld processes
-                return procs.Length > 0 && procs.Any(x => string.Equals(x.MainModule.FileName, configuration.RimWorldExecutablePath, StringComparison.OrdinalIgnoreCase));
+                return procs.Length > 0 && procs.Any(x =>
+                {
+                    // A process whose main module can't be read is not taken for the game; the others are still checked.
+                    try
+                    {
+                        return string.Equals(x.MainModule.FileName, configuration.RimWorldExecutablePath, StringComparison.OrdinalIgnoreCase);
+                    }
+                    catch (Exception e)
+                    {
+                        m_trace.Warn(e, "Get RimWorld running state failed.");
+                        return false;
+                    }
+                });
             }
             catch (Exception e)
             {

@@ -15,6 +15,11 @@ namespace ElroTro.Views
         /// </summary>
         public bool IsUpdateModsConfigWarningVisibile { get => UpdateModsConfigWarning.Visibility == Visibility.Visible; set => UpdateModsConfigWarning.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
         public bool IsCheckRimWorldVersionWarningVisibile { get => CheckRimWorldVersionWarning.Visibility == Visibility.Visible; set => CheckRimWorldVersionWarning.Visibility = value ? Visibility.Visible : Visibility.Collapsed; }
-        private void Header_OnMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e) => DragMove();
+        private void Header_OnMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            // DragMove works only while the left button is down.
+            if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
+                DragMove();
+        }
     }
 }

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -84,6 +85,11 @@ namespace GitHub
                 context.Response.StatusCode = body == null ? 404 : 200;
                 context.Response.ContentType = body == null ? "application/json" : contentType;
                 body = body ?? Json(new Dictionary<string, object> { ["message"] = "Not Found" });
+                if ((context.Request.Headers["Accept-Encoding"] ?? string.Empty).Contains("gzip"))
+                {
+                    body = Gzip(body);
+                    context.Response.AddHeader("Content-Encoding", "gzip");
+                }
                 context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);
             }
@@ -190,6 +196,19 @@ namespace GitHub
                         .SelectMany(Directory.GetDirectories)
                         .OrderBy(path => path, StringComparer.Ordinal)
                         .ToList();
+
+        /// <summary>
+        /// The body gzipped, as GitHub sends it where the request accepts gzip.
+        /// </summary>
+        private static byte[] Gzip(byte[] body)
+        {
+            using (var output = new MemoryStream())
+            {
+                using (var gzip = new GZipStream(output, CompressionLevel.Fastest))
+                    gzip.Write(body, 0, body.Length);
+                return output.ToArray();
+            }
+        }
 
         private static byte[] Json(Dictionary<string, object> value) => Encoding.UTF8.GetBytes(new JavaScriptSerializer().Serialize(value));
 

@@ -9,10 +9,15 @@ namespace ElroTro.Tests
 {
     public class ArchiveServiceTests
     {
-        [Fact]
-        public void GetHierarchy_DropsTheRootFolderAndNestsFoldersAsGitHubLaysThemOut()
+        /// <summary>
+        /// GitHub writes an entry for every folder; many zip tools write none, and the tree is the same.
+        /// </summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void GetHierarchy_DropsTheRootFolderAndNestsFoldersWithOrWithoutFolderEntries(bool withFolderEntries)
         {
-            using (var archive = new ZipArchive(CreateZipball(), ZipArchiveMode.Read))
+            using (var archive = new ZipArchive(CreateZipball(withFolderEntries), ZipArchiveMode.Read))
             {
                 var root = ArchiveService.GetHierarchy(archive);
 
@@ -43,15 +48,15 @@ namespace ElroTro.Tests
         }
 
         /// <summary>
-        /// A zipball as GitHub makes it: one root folder, and an entry for every folder.
+        /// A zipball as GitHub makes it: one root folder, and an entry for every folder unless told not to.
         /// </summary>
-        private static MemoryStream CreateZipball()
+        private static MemoryStream CreateZipball(bool withFolderEntries = true)
         {
             var stream = new MemoryStream();
             using (var archive = new ZipArchive(stream, ZipArchiveMode.Create, true))
             {
                 foreach (var path in new[] { "", "Mods/", "Mods/A/", "Mods/A/About/", "Mods/A/About/About.xml", "Mods/A/About/Preview.png",
-                                             "Mods/B/", "Mods/B/B.dll", "readme.txt" })
+                                             "Mods/B/", "Mods/B/B.dll", "readme.txt" }.Where(path => withFolderEntries || !path.EndsWith("/") && path != ""))
                 {
                     using (var writer = new StreamWriter(archive.CreateEntry("owner-name-0123456/" + path).Open(), Encoding.UTF8))
                         writer.Write(path);

@@ -2,6 +2,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using ElroTro.Models;
@@ -46,6 +47,8 @@ namespace ElroTro.Tests
 
                 Assert.Equal(master, (await gitHubService.GetLastCommitInfo(BranchTypeModel.Stable)).Sha);
                 Assert.Equal(development, (await gitHubService.GetLastCommitInfo(BranchTypeModel.Development)).Sha);
+                // The service leaves the process no broken protocol to fall back to.
+                Assert.Equal((SecurityProtocolType)0, ServicePointManager.SecurityProtocol & (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11));
             }
         }
 

@@ -243,7 +243,7 @@ namespace ElroTro.ViewModels.Pages
       try
       {
         await m_installerService.InstallOnline(m_lastCommitInfo, m_downloadObserver, m_unzipObserver);
-        CurrentVersion = m_lastCommitInfo.Version;
+        SetCurrentBranchAndVersion();
         m_view.SetViewState(MainPageView.MainViewStates.NoUpdates);
         InformationMessage = LocalizableStrings.UpdatesInstalledMessage;
       }
@@ -276,7 +276,7 @@ namespace ElroTro.ViewModels.Pages
       {
         // The archive's own commit info replaces the value from the online check.
         m_lastCommitInfo = await m_installerService.InstallOffline(archivePath, m_unzipObserver);
-        CurrentVersion = m_lastCommitInfo.Version;
+        SetCurrentBranchAndVersion();
         m_view.SetViewState(MainPageView.MainViewStates.NoUpdates);
         InformationMessage = LocalizableStrings.UpdatesInstalledMessage;
       }

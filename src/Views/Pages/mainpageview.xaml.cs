@@ -31,8 +31,8 @@ namespace ElroTro.Views.Pages
             InformationPanel.Visibility = Visibility.Visible;
             InformationBlock.Visibility = Visibility.Collapsed;
             InstallationBlock.Visibility = Visibility.Collapsed;
-            // CheckUpdatesButton is not reset here, so Ready and CheckingUpdates keep whatever
-            // visibility the previous state gave it.
+            // CheckUpdatesButton is not reset here, so CheckingUpdates keeps whatever visibility
+            // the previous state gave it.
             InstallUpdatesButton.Visibility = Visibility.Collapsed;
             // Hidden rather than Collapsed keeps OpenLog's space reserved, so the information
             // block keeps its height when the button appears.
@@ -46,6 +46,7 @@ namespace ElroTro.Views.Pages
                     OptionsButton.IsEnabled = true;
                     ManualInstallUpdateButton.IsEnabled = true;
                     PlayButton.IsEnabled = true;
+                    CheckUpdatesButton.Visibility = Visibility.Visible;
                     CheckUpdatesButton.IsEnabled = true;
                     break;
                 case MainViewStates.CheckingUpdates:
