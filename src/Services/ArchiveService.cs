@@ -139,26 +139,7 @@ internal class ArchiveService : IArchiveService
             if( path == String.Empty )
                 continue;
             var entryInfo = new ZipEntryInfo(path);
-            if( !directoryLookup.TryGetValue(entryInfo.ParentDirectoryPath, out ZipDirectory parentDirectory) )
-            {
-                var parentInfo = new ZipEntryInfo(entryInfo.ParentDirectoryPath);
-                directoryLookup[entryInfo.ParentDirectoryPath] = parentDirectory = new ZipDirectory(parentInfo);
-
-                // A folder without an entry of its own, as many zip tools write them, is linked to
-                // its parent, and so on up while the parent is missing too.
-                var implicitDirectory = parentDirectory;
-                while( implicitDirectory.Path != String.Empty )
-                {
-                    var directoryInfo = new ZipEntryInfo(implicitDirectory.Path);
-                    bool isParentKnown = directoryLookup.TryGetValue(directoryInfo.ParentDirectoryPath, out ZipDirectory directoryParent);
-                    if( !isParentKnown )
-                        directoryLookup[directoryInfo.ParentDirectoryPath] = directoryParent = new ZipDirectory(new ZipEntryInfo(directoryInfo.ParentDirectoryPath));
-                    directoryParent.Directories.Add(implicitDirectory);
-                    if( isParentKnown )
-                        break;
-                    implicitDirectory = directoryParent;
-                }
-            }
+            ZipDirectory parentDirectory = GetDirectory(directoryLookup, entryInfo.ParentDirectoryPath);
 
             if( entryInfo.IsDirectory )
             {
@@ -174,6 +155,22 @@ internal class ArchiveService : IArchiveService
         }
 
         return directoryLookup[String.Empty];
+    }
+
+    /// <summary>
+    ///   Gives the folder of the path. A folder without an entry of its own, as many zip tools
+    ///   write them, is made here and linked to its parent, which is made the same way if missing.
+    /// </summary>
+    private static ZipDirectory GetDirectory(Dictionary<string, ZipDirectory> directoryLookup, string path)
+    {
+        if( directoryLookup.TryGetValue(path, out ZipDirectory directory) )
+            return directory;
+
+        var info = new ZipEntryInfo(path);
+        directoryLookup[path] = directory = new ZipDirectory(info);
+        if( path != String.Empty )
+            GetDirectory(directoryLookup, info.ParentDirectoryPath).Directories.Add(directory);
+        return directory;
     }
 
     private Task SynchronizeInstallation(string unpackDirectoryPath,
