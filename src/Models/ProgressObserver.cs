@@ -39,11 +39,11 @@ namespace ElroTro.Models
 
         #endregion
 
-        public void Report(bool isInderteminate, double value)
+        public void Report(bool isIndeterminate, double value)
         {
             // The flag is stored on the shared instance and not passed with the value. A handler
             // posted earlier reads whatever the latest Report call set.
-            IsIndeterminate = isInderteminate;
+            IsIndeterminate = isIndeterminate;
             OnReport(value);
         }
 

@@ -13,7 +13,7 @@ internal class ApplicationService : IApplicationService
     internal const string ModsConfigFileName = "ModsConfig.xml";
     internal const string LauncherConfigFileName = "config.xml";
     internal const string LauncherUninstallerFileName = "unins000.exe";
-    internal const string LauncherUninstallerFileName2 = "unins000.dat";
+    internal const string LauncherUninstallerDataFileName = "unins000.dat";
 
     public ApplicationService()
     {

@@ -192,10 +192,10 @@ internal class ArchiveService : IArchiveService
                 // Delete files
                 for( int i = 0; i < existedStructure.Length; i++ )
                 {
-                    string exitedFile = existedStructure[i];
-                    if( !hashedStructure.Contains(exitedFile) )
+                    string existedFile = existedStructure[i];
+                    if( !hashedStructure.Contains(existedFile) )
                     {
-                        string filePath = Path.Combine(unpackDirectoryPath, exitedFile);
+                        string filePath = Path.Combine(unpackDirectoryPath, existedFile);
                         try
                         {
                             if( IsWithinDirectory(unpackDirectoryPath, filePath) )

@@ -84,7 +84,7 @@ internal class AutoUpdaterService : IAutoUpdaterService
             var fileName = Path.GetFileName(file);
             if( fileName == ApplicationService.LauncherConfigFileName ||
                 fileName == ApplicationService.LauncherUninstallerFileName ||
-                fileName == ApplicationService.LauncherUninstallerFileName2 )
+                fileName == ApplicationService.LauncherUninstallerDataFileName )
             {
                 continue; // Skip launcher configuration and uninstaller
             }

@@ -76,9 +76,9 @@ namespace ElroTro.ViewModels
 
                     Text = "Downloading\nupdate 0%...";
 
-                    string filePath = await m_autoUpdaterService.DownloadAsync(version, downloadUrl, procent =>
+                    string filePath = await m_autoUpdaterService.DownloadAsync(version, downloadUrl, percent =>
                     {
-                        Text = $"Downloading\nupdate {procent}%...";
+                        Text = $"Downloading\nupdate {percent}%...";
                     });
 
                     Text = "Extracting...";

@@ -103,7 +103,7 @@ namespace ElroTro.ViewModels
         NotifyOfPropertyChange(() => UpdateModsConfig);
         // Setting this before the view is attached dereferences a null m_view, so it needs
         // InitializeControls to have run first.
-        m_view.IsUpdateModsConfigWarningVisibile = !value;
+        m_view.IsUpdateModsConfigWarningVisible = !value;
       }
     }
 
@@ -114,7 +114,7 @@ namespace ElroTro.ViewModels
       {
         m_checkRimWorldVersion = value;
         NotifyOfPropertyChange(() => CheckRimWorldVersion);
-        m_view.IsCheckRimWorldVersionWarningVisibile = !value;
+        m_view.IsCheckRimWorldVersionWarningVisible = !value;
       }
     }
 

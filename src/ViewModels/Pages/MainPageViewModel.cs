@@ -188,11 +188,11 @@ namespace ElroTro.ViewModels.Pages
         // a mismatch the commit info is not fetched.
         if (cfg.CheckRimWorldVersion)
         {
-          var lVer = m_rimWorldService.GetRimWorldVersion(cfg);
-          var rVer = await m_gitHubService.GetHardcoreSKVersion(cfg.SelectedBranch);
-          if (lVer != null && rVer != null && !string.Equals(lVer, rVer, StringComparison.OrdinalIgnoreCase))
+          var localVersion = m_rimWorldService.GetRimWorldVersion(cfg);
+          var remoteVersion = await m_gitHubService.GetHardcoreSKVersion(cfg.SelectedBranch);
+          if (localVersion != null && remoteVersion != null && !string.Equals(localVersion, remoteVersion, StringComparison.OrdinalIgnoreCase))
           {
-            InformationMessage = string.Format(LocalizableStrings.RimWorldIsNotSuitableMessage, rVer, lVer);
+            InformationMessage = string.Format(LocalizableStrings.RimWorldIsNotSuitableMessage, remoteVersion, localVersion);
             m_view.SetViewState(MainPageView.MainViewStates.NoUpdates);
             return;
           }
