@@ -163,7 +163,7 @@ namespace ElroTro.Services
         
         private void UpdateModsConfig(string unpackDirectoryPath)
         {
-            var modsConfigFilePath = Path.Combine(unpackDirectoryPath, "ModsConfig.xml");
+            var modsConfigFilePath = Path.Combine(unpackDirectoryPath, ApplicationService.ModsConfigFileName);
             if (!File.Exists(modsConfigFilePath))
                 return;
 

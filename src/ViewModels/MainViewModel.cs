@@ -44,7 +44,7 @@ namespace ElroTro.ViewModels
             // A valid game configuration opens the main page; anything else opens the welcome
             // page.
             return ActivateItemAsync(m_applicationService.IsGameConfigurationValid(m_configurationService.Configuration) ?
-                (object)m_mainPageViewModel : m_welcomePageViewModel);
+                m_mainPageViewModel : m_welcomePageViewModel);
         }
 
         public void PortalButton() => m_applicationService.Run("http://portal.example");

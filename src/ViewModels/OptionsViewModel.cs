@@ -189,12 +189,7 @@ namespace ElroTro.ViewModels
 
       try
       {
-        var x = await m_windowManager.ShowDialogAsync(postInstallSetupViewModel);
-
-        if (x.HasValue && x.Value)
-        {
-
-        }
+        await m_windowManager.ShowDialogAsync(postInstallSetupViewModel);
       }
       finally
       {
