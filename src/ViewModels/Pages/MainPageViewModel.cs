@@ -341,9 +341,8 @@ namespace ElroTro.ViewModels.Pages
       // a percentage.
       if (observer.IsIndeterminate)
       {
-        var s = HumanizeSize(value);
         m_view.InstallationProgressBar.IsIndeterminate = true;
-        InstallationMessage = string.Format(LocalizableStrings.DownloadingHardCoreSKBytesMessage, s);
+        InstallationMessage = string.Format(LocalizableStrings.DownloadingHardCoreSKBytesMessage, HumanizeSize(value));
       }
       else
       {
