@@ -139,18 +139,15 @@ internal class ArchiveService : IArchiveService
             if( path == String.Empty )
                 continue;
             var entryInfo = new ZipEntryInfo(path);
-            ZipDirectory parentDirectory = GetDirectory(directoryLookup, entryInfo.ParentDirectoryPath);
 
             if( entryInfo.IsDirectory )
             {
-                var directory = new ZipDirectory(entryInfo);
-                parentDirectory.Directories.Add(directory);
-                directoryLookup[directory.Path] = directory;
+                GetDirectory(directoryLookup, entryInfo.Path);
             }
             else
             {
                 var file = new ZipFile(entryInfo, entry);
-                parentDirectory.Files.Add(file);
+                GetDirectory(directoryLookup, entryInfo.ParentDirectoryPath).Files.Add(file);
             }
         }
 
@@ -158,8 +155,8 @@ internal class ArchiveService : IArchiveService
     }
 
     /// <summary>
-    ///   Gives the folder of the path. A folder without an entry of its own, as many zip tools
-    ///   write them, is made here and linked to its parent, which is made the same way if missing.
+    ///   Gives the folder of the path, made and linked to its parent (made the same way) on first
+    ///   use, so one folder object serves its own entry, if any, and all its children in any order.
     /// </summary>
     private static ZipDirectory GetDirectory(Dictionary<string, ZipDirectory> directoryLookup, string path)
     {
